@@ -1,0 +1,20 @@
+namespace Solvinor.PlatformServices.Messaging
+{
+	using System.Text;
+
+	//helper to handle xml escape characters
+
+	internal class XmlNodeValue
+	{
+		public static string ReplaceTokens(string nodeValue)
+		{
+			StringBuilder sb = new StringBuilder(nodeValue);
+			sb.Replace("&", "&amp;" );
+			sb.Replace("\"", "&quot;" );
+			sb.Replace("'", "&apos;" );
+			sb.Replace("<", "&lt;" );
+			sb.Replace(">", "&gt;" );
+			return sb.ToString();
+		}
+	}
+}
