@@ -1,5 +1,5 @@
 using System.Diagnostics;
-namespace Solvinor.PlatformServices.Messaging 
+namespace Sage.Messaging 
 {
 	[System.Runtime.InteropServices.ComVisible(false)]
     public class MessagingBaseException : System.Exception
@@ -37,6 +37,17 @@ namespace Solvinor.PlatformServices.Messaging
 		}
 
 		public MessagingBaseException (string errMsg, System.Exception inner) : base (errMsg, inner)
+		{
+			try 
+			{
+				_eventLog.WriteEntry (errMsg, EventLogEntryType.Error);
+			}
+			catch (System.Exception)
+			{
+			}
+		}
+
+		public static void LogError (string errMsg)
 		{
 			try 
 			{

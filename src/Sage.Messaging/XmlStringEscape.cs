@@ -1,12 +1,12 @@
-namespace Solvinor.PlatformServices.Messaging
+namespace Sage.Xml
 {
 	using System.Text;
 
 	//helper to handle xml escape characters
 
-	internal class XmlNodeValue
+	internal class XmlStringEscape
 	{
-		public static string ReplaceTokens(string nodeValue)
+		public static string Escape(string nodeValue)
 		{
 			StringBuilder sb = new StringBuilder(nodeValue);
 			sb.Replace("&", "&amp;" );
