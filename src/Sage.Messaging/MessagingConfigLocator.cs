@@ -47,7 +47,7 @@ namespace Sage.Messaging
 		{
 			get
 			{
-				string routingCatalogFoldersPath = VersionFolderPath + "\\RoutingCatalogFolders";
+				string routingCatalogFoldersPath = Path.Combine(VersionFolderPath, "RoutingCatalogFolders");
 
 				if(!Directory.Exists(routingCatalogFoldersPath))
 				{
@@ -124,7 +124,7 @@ namespace Sage.Messaging
 		{
 			get
 			{
-				string folderPath = VersionFolderPath + "\\TargetFactories";
+				string folderPath = Path.Combine(VersionFolderPath, "TargetFactories");
 
 				if(!Directory.Exists(folderPath))
 				{
@@ -141,7 +141,7 @@ namespace Sage.Messaging
 		{
 			get
 			{
-				string folderPath = VersionFolderPath + "\\SupportedProxies";
+				string folderPath = Path.Combine(VersionFolderPath, "SupportedProxies");
 
 				if(!Directory.Exists(folderPath))
 				{

@@ -23,7 +23,7 @@ namespace Sage.Messaging
       try
       {
         MessageTypeDescriptorReader reader = new MessageTypeDescriptorReader(xmlTypeDescriptor);
-        string filePath = AppDomain.CurrentDomain.BaseDirectory + "\\" + reader.MessageId + "_" + DateTime.Now.ToString("MM-dd-yy-HH-mm-ss") + ".xml";
+        string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reader.MessageId + "_" + DateTime.Now.ToString("MM-dd-yy-HH-mm-ss") + ".xml");
         filePath = GetPathInBaseDirectory(filePath);
         IMessageWriter writer = new XmlMessageWriter();
         writer.SaveToStorageLocation(filePath, xmlTypeDescriptor, argument);
