@@ -26,12 +26,9 @@ namespace Sage.Messaging.Tests
 		[Fact]
 		public void ThrowingTargetFailsAndCollectionIsMerged()
 		{
-			string catalog = TestCatalog.Write("Send.Rules",
+			IMessageResponses responses = TestCatalog.Send("Send.Rules", "x",
 				TestCatalog.Component("thrower", typeof(ThrowingTarget), null),
 				TestCatalog.Component("collection", typeof(CollectionTarget), null));
-			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromCatalogFile(catalog);
-
-			IMessageResponses responses = new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor("Send.Rules").Xml, "x"));
 
 			Assert.Equal(3, responses.Count);
 			Assert.Contains("target refused x", responses.Errors.Find("thrower").Message);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Text;
+using System.Threading;
 using Xunit;
 
 // Tests share the machine's messaging configuration folder.
@@ -20,8 +20,8 @@ namespace Sage.Messaging.Tests
 		}
 	}
 
-	/// <summary>Answers the argument as a ReturnParam.</summary>
-	public class ReturningTarget : IMessageTargetWithReturn
+	/// <summary>Answers the argument as a ReturnParam; remote tests publish it over TCP.</summary>
+	public class ReturningTarget : MarshalByRefObject, IMessageTargetWithReturn
 	{
 		string IMessageTargetWithReturn.ReceiveMessage(string xmlTypeDescriptor, object arg)
 		{
@@ -36,6 +36,26 @@ namespace Sage.Messaging.Tests
 		void IMessageTarget.ReceiveMessage(string xmlTypeDescriptor, object arg)
 		{
 			throw new InvalidOperationException("target refused " + arg);
+		}
+	}
+
+	/// <summary>Answers the number of its instance and records its disposal.</summary>
+	public class CachedTarget : IMessageTargetWithReturn, IDisposable
+	{
+		public static int Created;
+		public static ArrayList Disposed = ArrayList.Synchronized(new ArrayList());
+		private int _number = Interlocked.Increment(ref Created);
+
+		string IMessageTargetWithReturn.ReceiveMessage(string xmlTypeDescriptor, object arg)
+		{
+			SuccessResponse response = new SuccessResponse();
+			response.ReturnParams.Add(new ReturnParam("Instance", _number.ToString(), "System.Int32"));
+			return response.Xml;
+		}
+
+		void IDisposable.Dispose()
+		{
+			Disposed.Add(_number);
 		}
 	}
 
@@ -84,6 +104,13 @@ namespace Sage.Messaging.Tests
 			string path = Path.GetTempFileName();
 			File.WriteAllText(path, Xml(messageId, components));
 			return path;
+		}
+
+		/// <summary>Sends the message through a board made from a catalog file of the components.</summary>
+		public static IMessageResponses Send(string messageId, object arg, params string[] components)
+		{
+			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromCatalogFile(Write(messageId, components));
+			return new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor(messageId).Xml, arg));
 		}
 
 		/// <summary>Lists a test type in a configuration folder of the messaging version folder.</summary>

@@ -6,17 +6,12 @@ namespace Sage.Messaging.Tests
 {
 	public class XmlMessageWriterTests
 	{
-		private static IMessageResponses Send(string messageId, object arg)
-		{
-			string catalog = TestCatalog.Write(messageId, TestCatalog.Component("writer", typeof(XmlMessageWriterTarget), null));
-			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromCatalogFile(catalog);
-			return new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor(messageId).Xml, arg));
-		}
+		private static readonly string Writer = TestCatalog.Component("writer", typeof(XmlMessageWriterTarget), null);
 
 		[Fact]
 		public void WriterTargetSavesDescriptorAndArgument()
 		{
-			IMessageResponses responses = Send("Writer.Save", "<Order Id='5'/>");
+			IMessageResponses responses = TestCatalog.Send("Writer.Save", "<Order Id='5'/>", Writer);
 
 			Assert.Equal(0, responses.ErrorCount);
 			string[] files = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "Writer.Save_*.xml");
@@ -30,9 +25,9 @@ namespace Sage.Messaging.Tests
 		[Fact]
 		public void EscapingIdUnserializableArgumentAndWrongStorageGiveErrors()
 		{
-			Assert.Contains("within the application directory", Send("../Writer.Escape", "x").Errors.Find("writer").Message);
+			Assert.Contains("within the application directory", TestCatalog.Send("../Writer.Escape", "x", Writer).Errors.Find("writer").Message);
 
-			Assert.Contains("Cannot Serialize", Send("Writer.Unserializable", this).Errors.Find("writer").Message);
+			Assert.Contains("Cannot Serialize", TestCatalog.Send("Writer.Unserializable", this, Writer).Errors.Find("writer").Message);
 			foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "Writer.Unserializable_*.xml"))
 			{
 				File.Delete(file);

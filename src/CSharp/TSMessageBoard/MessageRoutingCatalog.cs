@@ -267,7 +267,7 @@ namespace Sage.Messaging
 		#region private and protected methods
 		private void SetDefaultCatalogName()
 		{
-			_catalogFileName = AppDomain.CurrentDomain.BaseDirectory + @"mrc.xml";
+			_catalogFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"mrc.xml");
 		}
 
 		private string ReplaceServerNameInUri(string uri, string serverName)

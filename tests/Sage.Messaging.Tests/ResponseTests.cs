@@ -1,0 +1,44 @@
+using System;
+using Xunit;
+
+namespace Sage.Messaging.Tests
+{
+	public class ResponseTests
+	{
+		private const string Responses = "<MessageResponses>" +
+			"<MessageResponse TargetId='ok' Status='succeeded'><ReturnParams><ReturnParam Name='Total' Type='System.Int32'>42</ReturnParam></ReturnParams></MessageResponse>" +
+			"<MessageResponse TargetId='bad' Status='failed'><Errors Code='5' Message='outer'><Error Code='6' Message='first'/><Error Code='0' Message='second'/></Errors></MessageResponse>" +
+			"</MessageResponses>";
+
+		[Fact]
+		public void ResponsesAreParsedFoundAndWritten()
+		{
+			MessageResponseCollection collection = new MessageResponseCollection(Responses);
+			IMessageResponses responses = collection;
+
+			Assert.Equal(2, responses.Count);
+			Assert.False(responses.Find("ok").IsError);
+			Assert.Equal("42", responses.Successes.Find("ok").ReturnParams.Find("Total").Value);
+			IErrorResponse error = responses.Errors.Find("bad");
+			Assert.Equal(5, error.Code);
+			Assert.Equal(2, error.Errors.Count);
+			Assert.Equal("The following message targets returned errors:\r\n\r\nTarget Id: bad with Code: 5 has message: outer\r\n\tCode: 6 has message: first\r\n\thas message: second\r\n",
+				collection.FormattedErrorString);
+			Assert.Throws<MessageResponseErrorException>(delegate { responses.ThrowExceptionIfErrorExists(); });
+
+			IMessageResponses reread = new MessageResponseCollection(responses.Xml);
+			Assert.Equal("42", reread.Successes.Find("ok").ReturnParams.Find("Total").Value);
+			Assert.Equal("second", reread.Errors.Find("bad").Errors.Item(1).Message);
+		}
+
+		[Fact]
+		public void IllFormedResponsesAreRefused()
+		{
+			Assert.Throws<MessageResponseParseException>(delegate { MessageResponse.Create("t", "<MessageResponse Status='succeeded'/>"); });
+			Assert.Throws<MessageResponseParseException>(delegate { MessageResponse.Create("t", "<MessageResponse TargetId='t'/>"); });
+			Assert.Throws<MessageResponseParseException>(delegate { MessageResponse.Create("t", "<MessageResponse TargetId='t' Status='maybe'/>"); });
+			Assert.Throws<MessageResponseParseException>(delegate { MessageResponse.Create("t", "<MessageResponse TargetId='t' Status='failed'/>"); });
+			Assert.Throws<MessageResponseParseException>(delegate { new ReturnParam().Xml = "<Other/>"; });
+		}
+	}
+}
