@@ -34,9 +34,9 @@ namespace Sage.Activation
 		/// </summary>
 		public static string ExpandCodebaseKey(string key)
 		{
-			if (key == null || key.Length == 0)
+			if (key == null)
 			{
-				return key;
+				return null;
 			}
 
 			return PathRegistrar.ResolveUrl(key);
