@@ -9,7 +9,7 @@ namespace Sage.Messaging
 	[System.Runtime.InteropServices.ComVisible(false)]
 	internal class MessageTypeDescriptorImpl
 	{
-		private StringDictionary _extendedAttributes = new StringDictionary();
+		private NameValueCollection _extendedAttributes = new NameValueCollection();
 
 		private string _msgId;
 		private string _mustHave;
@@ -26,7 +26,7 @@ namespace Sage.Messaging
 			set
 			{
 				VerifyAttributeName(attrName);
-				_extendedAttributes[attrName] = value;
+				_extendedAttributes[attrName] = XmlStringEscape.Escape(value);
 			}
 		}		
 
@@ -94,7 +94,7 @@ namespace Sage.Messaging
 				foreach(string attrName in _extendedAttributes.Keys)
 				{
 					FormatXml("{0}=", attrName, ref xml);
-					FormatXml("'{0}' ", _extendedAttributes[attrName], ref xml);
+					xml.AppendFormat("'{0}' ", _extendedAttributes[attrName]);
 				}
 
 				if(ExtendedXml == null || ExtendedXml == String.Empty)
@@ -119,6 +119,8 @@ namespace Sage.Messaging
 				
 			System.Xml.XmlNode msgTypeDescNode = doc.SelectSingleNode("//MessageTypeDescriptor");
 			bool msgIdExists = false;
+			_extendedAttributes.Clear();
+			_sender = _orig = _mustHave = _origTime = _sentTime = null;
 
 			for(int i=0; i < msgTypeDescNode.Attributes.Count; i++)
 			{
@@ -152,7 +154,7 @@ namespace Sage.Messaging
 						break;
 
 					default:
-						_extendedAttributes.Add(attr.Name, attr.Value);
+						this[attr.Name] = attr.Value;
 						break;			
 				}
 			}

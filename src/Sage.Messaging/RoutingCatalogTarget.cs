@@ -342,7 +342,7 @@ namespace Sage.Messaging
 		private void FormatIfValid(string format, string s, ref StringBuilder sb)
 		{
 			if(IsValidString(s))
-				sb.AppendFormat(format, s);
+				sb.AppendFormat(format, Sage.Xml.XmlStringEscape.Escape(s));
 		}		
 
 
@@ -386,7 +386,7 @@ namespace Sage.Messaging
 				string attrName = attrList[i];
 				string attrVal = _xmlExtender.Attributes[attrName];
 
-				sb.AppendFormat("{0}='{1}' ", attrName, attrVal);
+				sb.AppendFormat("{0}='{1}' ", attrName, Sage.Xml.XmlStringEscape.Escape(attrVal));
 			}
 		}
 	}	

@@ -155,7 +155,7 @@ namespace Solvinor.PlatformServices.Messaging.RoutingCatalog
 		    if(this._HasReturnParams != null && this._HasReturnParams != string.Empty)
 		        xml.AppendFormat("HasReturnParams='{0}' ",this._HasReturnParams);
 		    if(this._XPathExpression != null && this._XPathExpression != string.Empty)
-		        xml.AppendFormat("XPathExpression='{0}' ",this._XPathExpression);
+		        xml.AppendFormat("XPathExpression='{0}' ",XmlNodeValue.ReplaceTokens(this._XPathExpression));
 		    if(this._CacheTarget != null && this._CacheTarget != string.Empty)
 		        xml.AppendFormat  ("CacheTarget='{0}' ",   this._CacheTarget);
 		    xml.Append("/>");

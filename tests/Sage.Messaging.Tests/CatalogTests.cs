@@ -67,19 +67,23 @@ namespace Sage.Messaging.Tests
 		public void CatalogBuiltInCodeRoutesAndIsSavedWithItsExtensions()
 		{
 			IRoutingCatalogMessages messages = BuildMessages("Code.Route", "coded");
-			IXmlExtender extender = (IXmlExtender) messages.Find("Code.Route").RoutingCatalogTargets.Find("coded");
-			extender["Owner"] = "tests";
+			IRoutingCatalogTarget target = messages.Find("Code.Route").RoutingCatalogTargets.Find("coded");
+			target.XPathExpression = "//Item[@Kind='book']";
+			IXmlExtender extender = (IXmlExtender) target;
+			extender["Owner"] = "O'Brien & <Sons>";
 			extender.InnerXml = "<Note>built in code</Note>";
 
 			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromRoutingCatalogMessages(messages);
-			IMessageResponses responses = new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor("Code.Route").Xml, "code"));
+			MessageTypeDescriptor mtd = new MessageTypeDescriptor("Code.Route");
+			mtd.ExtendedXml = "<Item Kind='book'/>";
+			IMessageResponses responses = new MessageResponseCollection(board.SendMessage(mtd.Xml, "code"));
 			Assert.Equal("code", responses.Successes.Find("coded").ReturnParams.Find("Echo").Value);
 
 			string file = Path.GetTempFileName();
 			board.RoutingCatalogPersist.SaveTo(file);
 			IMessageBoard loaded = MessageBoardFactory.CreateMessageBoardFromCatalogFile(file);
 			IXmlExtender saved = (IXmlExtender) loaded.RoutingCatalog.RoutingCatalogMessages.Find("Code.Route").RoutingCatalogTargets.Find("coded");
-			Assert.Equal("tests", saved["Owner"]);
+			Assert.Equal("O'Brien & <Sons>", saved["Owner"]);
 			Assert.Equal("<Note>built in code</Note>", saved.InnerXml);
 		}
 
@@ -98,6 +102,8 @@ namespace Sage.Messaging.Tests
 			board.RoutingCatalogPersist.LoadFrom(file);
 			IRoutingCatalog catalog = board.RoutingCatalog;
 			Assert.NotNull(catalog.RoutingCatalogMessages.Find("Persist.Route"));
+			string persistMtd = new MessageTypeDescriptor("Persist.Route").Xml;
+			Assert.Equal(1, new MessageResponseCollection(board.SendMessage(persistMtd, null)).Count);
 
 			IRoutingCatalogMessages incoming = BuildMessages("Persist.Route", "first", "second");
 			IRoutingCatalogMessage other = new RoutingCatalogMessage();
@@ -106,9 +112,11 @@ namespace Sage.Messaging.Tests
 			catalog.MergeCatalog(MessageBoardFactory.CreateMessageBoardFromRoutingCatalogMessages(incoming).RoutingCatalog);
 			Assert.Equal(2, catalog.RoutingCatalogMessages.Count);
 			Assert.Equal(2, catalog.RoutingCatalogMessages.Find("Persist.Route").RoutingCatalogTargets.Count);
+			Assert.Equal(2, new MessageResponseCollection(board.SendMessage(persistMtd, null)).Count);
 
 			board.RoutingCatalogPersist.Create();
 			board.RoutingCatalogPersist.Load();
+			Assert.Equal(0, new MessageResponseCollection(board.SendMessage(persistMtd, null)).Count);
 			Assert.Equal(0, catalog.RoutingCatalogMessages.Count);
 			foreach (string created in new string[] { file, file + ".empty", file + ".missing" })
 			{

@@ -29,6 +29,30 @@ namespace Sage.Messaging.Tests
 		}
 
 		[Fact]
+		public void ExtendedAttributesKeepTheirNameAndEscapeTheirValue()
+		{
+			MessageTypeDescriptor mtd = new MessageTypeDescriptor("A");
+			mtd["CustomerName"] = "O'Brien & <Sons>";
+			mtd["Empty"] = "";
+
+			MessageTypeDescriptorReader reader = new MessageTypeDescriptorReader(mtd.Xml);
+			Assert.True(reader.Select("/MessageTypeDescriptor[@CustomerName=\"O'Brien & <Sons>\"]").MoveNext());
+			Assert.Equal("", reader["Empty"]);
+		}
+
+		[Fact]
+		public void SettingXmlAgainReplacesTheExtendedAttributes()
+		{
+			MessageTypeDescriptor mtd = new MessageTypeDescriptor();
+			mtd.Xml = "<MessageTypeDescriptor MessageId='A' LastSender='Shop' Region='North' Old='1'/>";
+			mtd.Xml = "<MessageTypeDescriptor MessageId='B' Region='South'/>";
+
+			Assert.Equal("South", mtd["Region"]);
+			Assert.Null(mtd["Old"]);
+			Assert.Null(mtd.LastSender);
+		}
+
+		[Fact]
 		public void ReservedAttributeAndMissingMessageIdAreRefused()
 		{
 			MessageTypeDescriptor mtd = new MessageTypeDescriptor("A");

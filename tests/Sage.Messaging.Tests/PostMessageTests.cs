@@ -35,6 +35,17 @@ namespace Sage.Messaging.Tests
 		}
 
 		[Fact]
+		public void PostedDescriptorThatCannotBeRoutedAnswersAnError()
+		{
+			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromRoutingCatalogMessages(new RoutingCatalogMessages());
+
+			board.PostMessage("<MessageTypeDescriptor Other='1'/>", "posted", this);
+
+			Assert.True(_received.WaitOne(10000));
+			Assert.Contains("MessageId", new MessageResponseCollection(_response).FormattedErrorString);
+		}
+
+		[Fact]
 		public void PostMessageReturnImplRaisesForAnError()
 		{
 			PostMessageReturnImpl postReturn = new PostMessageReturnImpl();

@@ -6,8 +6,8 @@ namespace Sage.Messaging.Tests
 	public class ResponseTests
 	{
 		private const string Responses = "<MessageResponses>" +
-			"<MessageResponse TargetId='ok' Status='succeeded'><ReturnParams><ReturnParam Name='Total' Type='System.Int32'>42</ReturnParam></ReturnParams></MessageResponse>" +
-			"<MessageResponse TargetId='bad' Status='failed'><Errors Code='5' Message='outer'><Error Code='6' Message='first'/><Error Code='0' Message='second'/></Errors></MessageResponse>" +
+			"<MessageResponse TargetId='ok' Status='succeeded'><ReturnParams><ReturnParam Name='Total' Type='System.Int32'>42</ReturnParam><ReturnParam Name='Note' Type='System.String'>A &amp; &lt;B&gt;</ReturnParam></ReturnParams></MessageResponse>" +
+			"<MessageResponse TargetId='bad' Status='failed'><Errors Code='5' Message='outer'><Error TargetId='part' Code='6' Message='first'/><Error Code='0' Message='second'/></Errors></MessageResponse>" +
 			"</MessageResponses>";
 
 		[Fact]
@@ -29,6 +29,13 @@ namespace Sage.Messaging.Tests
 			IMessageResponses reread = new MessageResponseCollection(responses.Xml);
 			Assert.Equal("42", reread.Successes.Find("ok").ReturnParams.Find("Total").Value);
 			Assert.Equal("second", reread.Errors.Find("bad").Errors.Item(1).Message);
+			Assert.Equal("A &amp; &lt;B&gt;", reread.Successes.Find("ok").ReturnParams.Find("Note").Value);
+			Assert.Equal("A & <B>", new ReturnParam("Note", "A & <B>", "System.String").Text);
+			Assert.Equal("first", reread.Errors.Find("bad").Errors.Find("part").Message);
+
+			IMessageResponses none = new MessageResponseCollection();
+			Assert.Equal(0, none.Errors.Count);
+			Assert.Null(none.Successes.Find("ok"));
 		}
 
 		[Fact]

@@ -319,9 +319,10 @@ namespace Sage.Messaging
 			{
 				if (_catalogDoc == null)
 				{
+					string catalogXml = Xml; // may load the file, which resets _catalogDoc
 					_catalogDoc = new XmlDocument();
 					_catalogDoc.XmlResolver = null;
-					_catalogDoc.LoadXml(Xml);
+					_catalogDoc.LoadXml(catalogXml);
 				}
 				return _catalogDoc;
 			}
@@ -343,11 +344,13 @@ namespace Sage.Messaging
 					}
 				}
 				_catalogXml = null;
+				_catalogDoc = null;
 				return _catalogMessages;
 			}
 			set
 			{
 				_catalogXml = null;
+				_catalogDoc = null;
 				_catalogMessages = value;
 			}
 		}
@@ -374,6 +377,7 @@ namespace Sage.Messaging
 			set
 			{
 				_catalogMessages = null;
+				_catalogDoc = null;
 				_catalogXml = value;
 			}
 		}

@@ -184,7 +184,7 @@ namespace Solvinor.PlatformServices.Messaging.Utilities
 				}
 			}
 
-			return collection;
+			return (collection != null) ? collection : new MessageResponseCollection ();
 		}
 	}
 }

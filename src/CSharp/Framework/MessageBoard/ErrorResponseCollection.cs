@@ -86,7 +86,7 @@ namespace Sage.Messaging
 
                 foreach(IErrorResponse error in _errors)
                 {
-                    sb.AppendFormat("<Error Code='{0}' Message='{1}' />",error.Code,error.Message);
+                    sb.AppendFormat("<Error TargetId='{0}' Code='{1}' Message='{2}' />",error.TargetId,error.Code,error.Message);
                 }
 
                 return sb.ToString();

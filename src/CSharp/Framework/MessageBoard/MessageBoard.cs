@@ -188,7 +188,17 @@ namespace Sage.Messaging
             PostMessageThreadArgWrapper arg = (PostMessageThreadArgWrapper) postMsgThreadArgs;
 
             MessageResponseCollection msgResponses = new MessageResponseCollection();
-            ArrayList targetProxies = GetTargetProxies(arg.XmlMessageTypeDescriptor);
+            ArrayList targetProxies = null;
+            try
+            {
+                targetProxies = GetTargetProxies(arg.XmlMessageTypeDescriptor);
+            }
+            catch (Exception e)
+            {
+                // No caller can catch an exception on this thread: answer the error instead.
+                msgResponses.Add(new ErrorResponse(e));
+                MessagingBaseException.LogError(e.Message);
+            }
 
             if (ArrayHasElements(targetProxies) == true)
             {

@@ -314,7 +314,7 @@ namespace Sage.Messaging
                 }
             }
 
-            return collection;
+            return (collection != null) ? collection : new MessageResponseCollection();
         }
 	}
 }

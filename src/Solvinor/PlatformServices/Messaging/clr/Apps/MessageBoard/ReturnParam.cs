@@ -60,7 +60,7 @@ namespace Sage.Messaging
       }
       set
       {
-        _value = value;
+        _value = XmlStringEscape.Escape(value);
       }
     }//End Value
 

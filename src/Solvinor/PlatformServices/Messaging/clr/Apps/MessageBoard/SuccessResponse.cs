@@ -138,7 +138,7 @@ namespace Sage.Messaging
       XmlNodeList list = doc.SelectNodes("//ReturnParam");
       foreach( XmlNode node in list)
       {
-        _returnParams.Add(new ReturnParam(node.Attributes.GetNamedItem("Name").Value, node.InnerXml, node.Attributes.GetNamedItem("Type").Value));
+        _returnParams.Add(new ReturnParam(node.Attributes.GetNamedItem("Name").Value, node.InnerText, node.Attributes.GetNamedItem("Type").Value));
       }
       base.Xml = response;
     }
