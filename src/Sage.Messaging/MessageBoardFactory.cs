@@ -64,17 +64,17 @@ namespace Sage.Messaging
 
         private static IRoutingCatalog CombineAllCatalogs(string pathToCatalogFolder)
         {
-            IRoutingCatalog future = new MessageRoutingCatalog();
+            IRoutingCatalog combinedCatalog = new MessageRoutingCatalog();
             string [] filenames = Directory.GetFiles(pathToCatalogFolder,"*.xml");
             IRoutingCatalog catalog;
 
             foreach (string filename in filenames)
             {
                 catalog = new MessageRoutingCatalog(filename);
-                future.MergeCatalog(catalog);
+                combinedCatalog.MergeCatalog(catalog);
             }
 
-            return future;
+            return combinedCatalog;
         }
 
         /// <summary>

@@ -75,9 +75,9 @@ namespace Sage.Messaging
             }
             else
             {
-                StringBuilder err1 = new StringBuilder();
-                err1.AppendFormat("Error: Ill-formed Message Response from target: {0}.\nCannot find MessageResponse element with correct Status attribute",targetId);
-                throw new MessageResponseParseException(err1.ToString());
+                StringBuilder err = new StringBuilder();
+                err.AppendFormat("Error: Ill-formed Message Response from target: {0}.\nCannot find MessageResponse element with correct Status attribute",targetId);
+                throw new MessageResponseParseException(err.ToString());
             }
         }
 

@@ -95,7 +95,7 @@ namespace Sage.Messaging
 			}
 		}
 
-		#region IMessageTarget Members
+		#region IMessageTargetWithReturn Members
 
 		string IMessageTargetWithReturn.ReceiveMessage(string xmlTypeDescriptor, object arg)
 		{

@@ -149,8 +149,8 @@ namespace Sage.Messaging
         XmlTextReader reader = new XmlTextReader(new StringReader(value));
         reader.XmlResolver = null;
         XPathDocument doc = new XPathDocument(reader);
-        XPathNavigator navigtor=doc.CreateNavigator();
-        XPathNodeIterator it = navigtor.Select("//ReturnParam");
+        XPathNavigator navigator=doc.CreateNavigator();
+        XPathNodeIterator it = navigator.Select("//ReturnParam");
         if(!it.MoveNext())
           throw new MessageResponseParseException("Error: Ill-formed Message Response. \nCannot find ReturnParam element.");
         Name  = it.Current.GetAttribute("Name", "");

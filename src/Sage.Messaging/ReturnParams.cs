@@ -106,8 +106,8 @@ namespace Sage.Messaging
         XmlTextReader reader  = new XmlTextReader(new StringReader(value));
         reader.XmlResolver    = null;
         XPathDocument doc     = new XPathDocument(reader);
-        XPathNavigator navigtor=doc.CreateNavigator();
-        XPathNodeIterator it  = navigtor.Select("//ReturnParam");
+        XPathNavigator navigator=doc.CreateNavigator();
+        XPathNodeIterator it  = navigator.Select("//ReturnParam");
         while(it.MoveNext())
         {
           _returnParams.Add(

@@ -112,8 +112,8 @@ namespace Sage.Messaging
       }
       set
       {
-        XPathNavigator navigtor = GetNavigator(value);
-        SetTargetIdFromXml(navigtor);
+        XPathNavigator navigator = GetNavigator(value);
+        SetTargetIdFromXml(navigator);
         
         BuildReturnParamsCollection(value);
       }

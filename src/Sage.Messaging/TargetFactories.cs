@@ -13,7 +13,7 @@ namespace Sage.Messaging
     internal static readonly string DEF_MANAGED_TARGET_FACTORY_KEY   = "DefaultManagedTargetFactory";
     internal static readonly string DEF_UNMANAGED_TARGET_FACTORY_KEY    = "DefaultUnmanagedTargetFactory";
 
-    private Hashtable _internal = new Hashtable();
+    private Hashtable _factories = new Hashtable();
 
     internal TargetFactories() {}
 
@@ -22,9 +22,9 @@ namespace Sage.Messaging
     /// </summary>
     public void Dispose()
     {
-      foreach (IMessageTargetFactory x in _internal.Values)
+      foreach (IMessageTargetFactory factory in _factories.Values)
       {
-        IDisposable d = x as IDisposable;
+        IDisposable d = factory as IDisposable;
         if(d != null)
           d.Dispose();
       }
@@ -35,21 +35,21 @@ namespace Sage.Messaging
       get
       {
         string key = GenerateKey(target);
-        IMessageTargetFactory factory = (IMessageTargetFactory)_internal[key];
+        IMessageTargetFactory factory = (IMessageTargetFactory)_factories[key];
         
         if(factory == null)
         {
           factory = MessagingConfigLocator.CreateMessageTargetFactory(key);
-          _internal.Add(key, factory);
+          _factories.Add(key, factory);
         }
         return factory;
       }
       set
       {
         string key = GenerateKey(target);
-        if(!_internal.ContainsKey(key))
+        if(!_factories.ContainsKey(key))
         {
-          _internal[key] = value;
+          _factories[key] = value;
         }
       }
     }

@@ -16,7 +16,7 @@ namespace Sage.Messaging
   [ComVisible(false)]
   public class XmlMessageWriterTarget : IMessageTargetWithReturn
   {
-    #region IMessageTarget Members
+    #region IMessageTargetWithReturn Members
 
     public string ReceiveMessage(string xmlTypeDescriptor, object argument)
     {      
