@@ -127,8 +127,7 @@ namespace Sage.Messaging
         {
             get
             {
-                Type type = this.GetType();
-                return type.Name;
+                return GetType().Name;
             }
         }
 

@@ -135,8 +135,7 @@ namespace Sage.Messaging
 		{
 			get
 			{
-				Type myType = this.GetType();
-				return myType.Name;
+				return GetType().Name;
 			}
 		}
 

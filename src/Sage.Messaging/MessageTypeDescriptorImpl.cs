@@ -171,10 +171,7 @@ namespace Sage.Messaging
 			if(prop == null || prop == String.Empty)
 				return;
 
-			StringBuilder strBldr = new StringBuilder();
-			strBldr.AppendFormat(format, prop);			
-
-			dest.Append(strBldr);
+			dest.AppendFormat(format, prop);
 		}
 
 				

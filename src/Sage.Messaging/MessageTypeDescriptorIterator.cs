@@ -5,9 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace Sage.Messaging
 {
-#pragma warning disable 618
 	[GuidAttribute("01B63DCF-385E-4446-AA22-D8444DC17D58")]
-#pragma warning restore 618
     [ClassInterface(ClassInterfaceType.AutoDual)]
 	public class MessageTypeDescriptorIterator : IMessageTypeDescriptorIterator
 	{

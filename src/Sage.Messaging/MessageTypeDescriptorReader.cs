@@ -5,13 +5,9 @@ using System.Runtime.InteropServices;
 
 namespace Sage.Messaging
 {
-#pragma warning disable 618
 	[GuidAttribute("5F8430B2-1ACB-4ea6-9D66-11B349A4DEC8")]
-#pragma warning restore 618
 	[ClassInterface(ClassInterfaceType.AutoDual)]
-#pragma warning disable 618
 	[ProgId("Solvinor.PlatformServices.Messaging.Utilities.MessageTypeDescriptorReader")]
-#pragma warning restore 618
 	public class MessageTypeDescriptorReader : IMessageTypeDescriptorReader
 	{
 		public MessageTypeDescriptorReader()
