@@ -42,7 +42,7 @@ namespace Sage.Messaging
 			return null;
 		}
 
-		// IRoutingCatalogPersist interface
+		#region IRoutingCatalogPersist Members
 		void IRoutingCatalogPersist.Create()
 		{
 			((IRoutingCatalogPersist) this).CreateFile(FileName);
@@ -98,8 +98,8 @@ namespace Sage.Messaging
 				FileName = value;
 			}
 		}
-		// IRoutingCatalogPersist
-		// IRoutingCatalog
+		#endregion
+		#region IRoutingCatalog Members
 		IRoutingCatalogMessages IRoutingCatalog.RoutingCatalogMessages
 		{
 			get
@@ -149,8 +149,8 @@ namespace Sage.Messaging
 				return Xml;
 			}
 		}
-		// IRoutingCatalog
-		// IRemoteServerInfo
+		#endregion
+		#region IRemoteServerInfo Members
 		string IRemoteServerInfo.ServerName
 		{
 			set
@@ -174,8 +174,8 @@ namespace Sage.Messaging
 				return _serverName;
 			}
 		}
-		// IRemoteServerInfo
-		// IRoutingCatalogImpl
+		#endregion
+		#region IRoutingCatalogImpl Members
 		ArrayList IRoutingCatalogImpl.GetTargetProxies(string xmlMtd)
 		{
 			IMessageTypeDescriptorReader mtdReader = new MessageTypeDescriptorReader(xmlMtd);
@@ -215,8 +215,8 @@ namespace Sage.Messaging
 				}
 			}
 		}
-		// IRoutingCatalogImpl
-		// ITargetCache
+		#endregion
+		#region ITargetCache Members
 		void ITargetCache.AddRunningTarget(string messageId, object targetObj)
 		{
 			if (targetObj is IMessageTarget ||
@@ -257,7 +257,7 @@ namespace Sage.Messaging
 		{
 			_cachedUniversalTargetProxies.Clear();
 		}
-		// ITargetCache
+		#endregion
 
 		public override string ToString()
 		{
@@ -549,7 +549,6 @@ namespace Sage.Messaging
 			}
 		}
 		#endregion 
-		// private
 		#region member variables
 		private string _catalogFileName;
 		private string _catalogXml;
@@ -561,6 +560,5 @@ namespace Sage.Messaging
 		private XmlDocument _catalogDoc;
 		private string _serverName;
 		#endregion 
-		// member variables
 	}
 }
