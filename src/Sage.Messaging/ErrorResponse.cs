@@ -139,7 +139,9 @@ namespace Sage.Messaging
             {
                 XPathNavigator responseNav = GetNavigator(value);
                 SetTargetIdFromXml(responseNav);
+                _errors = null;
                 SetErrorProperties(responseNav);
+                base.Xml = value;
             }
         }
 

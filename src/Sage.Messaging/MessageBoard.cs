@@ -79,7 +79,7 @@ namespace Sage.Messaging
         {
             if (xmlMsgTypeDescriptor == null || xmlMsgTypeDescriptor == string.Empty)
             {
-                throw new ArgumentNullException("Message Type Descriptor is empty or null.");
+                throw new ArgumentNullException("xmlMsgTypeDescriptor", "Message Type Descriptor is empty or null.");
             }
 
             MessageResponseCollection msgResponses = new MessageResponseCollection();
@@ -109,7 +109,7 @@ namespace Sage.Messaging
         {
             if (xmlMsgTypeDescriptor == null || xmlMsgTypeDescriptor == string.Empty)
             {
-                throw new ArgumentNullException("Message Type Descriptor is empty or null.");
+                throw new ArgumentNullException("xmlMsgTypeDescriptor", "Message Type Descriptor is empty or null.");
             }
 
             ThreadPool.QueueUserWorkItem(new WaitCallback(PostMessageThreadFunc),

@@ -121,6 +121,7 @@ namespace Sage.Messaging
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
                 xd.LoadXml(value);
+                Clear();
                 XmlNodeList nodeList = xd.SelectNodes("//MessageResponse");
                 foreach(XmlNode node in nodeList)
                 {

@@ -180,7 +180,7 @@ namespace Sage.Messaging
 		{
 			IMessageTypeDescriptorReader mtdReader = new MessageTypeDescriptorReader(xmlMtd);
 			StringBuilder xExpr = new StringBuilder();
-			xExpr.AppendFormat("//MessageTarget[@MessageId='{0}']/*/TargetComponent", mtdReader.MessageId);
+			xExpr.AppendFormat("//MessageTarget[@MessageId={0}]/*/TargetComponent", Sage.Xml.XmlStringEscape.XPathLiteral(mtdReader.MessageId));
 			ArrayList targetComponents = GetTargetComponentsInfo(mtdReader, xExpr.ToString());
 			if (MessageBoard.ArrayHasElements(targetComponents) == false)
 			{

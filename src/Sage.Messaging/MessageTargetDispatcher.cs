@@ -65,9 +65,9 @@ namespace Sage.Messaging
 			string msgId, object delegateImplementor, string methodName)
 		{
 			MessageTargetDelegator msgTarget = new MessageTargetDelegator(msgId);
-			_channel.TargetCache.AddRunningTarget(msgId, msgTarget);
 			MessageHandler msgHandler = (MessageHandler)
 				Delegate.CreateDelegate(typeof(MessageHandler), delegateImplementor, methodName);
+			_channel.TargetCache.AddRunningTarget(msgId, msgTarget);
 			msgTarget.MessageRecieved += msgHandler;
 
 			_targetDispatchers.Add(new _DispatchInfo(msgTarget, delegateImplementor, methodName));

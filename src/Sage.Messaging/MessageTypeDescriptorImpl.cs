@@ -34,12 +34,12 @@ namespace Sage.Messaging
 		{
 			get
 			{
-				if(String.Empty == _msgId)
+				if(null == _msgId || String.Empty == _msgId)
 					throw new MessageTypeDescriptorParseException("Error: Ill-formed Message Type Descriptor.  Cannot find MessageId attribute.");
 				
 				return _msgId;
 			}
-			set{ _msgId = XmlStringEscape.Escape(value); }
+			set{ _msgId = value; }
 		}
 
 		internal string LastSender
@@ -83,7 +83,7 @@ namespace Sage.Messaging
 			get
 			{
 				StringBuilder xml = new StringBuilder();
-				xml.AppendFormat("<MessageTypeDescriptor MessageId='{0}' ", MessageId);
+				xml.AppendFormat("<MessageTypeDescriptor MessageId='{0}' ", XmlStringEscape.Escape(MessageId));
 
 				FormatXml("LastSender='{0}' ", LastSender, ref xml);
 				FormatXml("Originator='{0}' ", Originator, ref xml);
@@ -118,6 +118,8 @@ namespace Sage.Messaging
 			doc.LoadXml(xml);
 				
 			System.Xml.XmlNode msgTypeDescNode = doc.SelectSingleNode("//MessageTypeDescriptor");
+			if(null == msgTypeDescNode)
+				throw new MessageTypeDescriptorParseException("Error: Ill-formed Message Type Descriptor.  Cannot find MessageTypeDescriptor element.");
 			bool msgIdExists = false;
 			_extendedAttributes.Clear();
 			_sender = _orig = _mustHave = _origTime = _sentTime = null;

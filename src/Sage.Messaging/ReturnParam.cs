@@ -82,7 +82,10 @@ namespace Sage.Messaging
           if(node != null)
             s = node.InnerText;
         }
-        catch(Exception ){}
+        catch(Exception e)
+        {
+          throw new MessageResponseParseException(e.Message);
+        }
         return s;
       }
     }

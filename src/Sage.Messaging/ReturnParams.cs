@@ -54,7 +54,7 @@ namespace Sage.Messaging
       IReturnParam foundParam = null;
       foreach( IReturnParam param in _returnParams)
       {
-        if(param.Name == name)
+        if(param.Name == Sage.Xml.XmlStringEscape.Escape(name))
         {
           foundParam = param;
           break;

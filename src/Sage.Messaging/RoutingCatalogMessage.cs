@@ -24,7 +24,7 @@ namespace Sage.Messaging
 			{	
 				_messageId = attr.Value;
 				StringBuilder xpath = new StringBuilder();
-				xpath.AppendFormat("//MessageTarget[@MessageId='{0}']/*/TargetComponent", _messageId);
+				xpath.AppendFormat("//MessageTarget[@MessageId={0}]/*/TargetComponent", Sage.Xml.XmlStringEscape.XPathLiteral(_messageId));
 
 				XmlNodeList targets = msgNode.SelectNodes(xpath.ToString());
 				
@@ -51,7 +51,7 @@ namespace Sage.Messaging
 		string IRoutingCatalogMessage.MessageId
 		{
 			get{ return _messageId; }
-			set{ _messageId = Sage.Xml.XmlStringEscape.Escape(value); }
+			set{ _messageId = value; }
 		}
 
 
@@ -67,7 +67,7 @@ namespace Sage.Messaging
 			get
 			{
 				StringBuilder xml = new StringBuilder();
-				xml.AppendFormat("<MessageTarget MessageId='{0}'>{1}</MessageTarget>", _messageId, _targets.Xml);
+				xml.AppendFormat("<MessageTarget MessageId='{0}'>{1}</MessageTarget>", Sage.Xml.XmlStringEscape.Escape(_messageId), _targets.Xml);
 
 				return xml.ToString();
 			}

@@ -374,14 +374,14 @@ namespace Sage.Messaging
 		private void FormatUserDefinedAttributes(ref StringBuilder sb)
 		{
 			// make a copy of the attributes collection
-			// must go backward through collection in order to follow
+			// must go forward through collection in order to follow
 			// specified order
 			StringCollection attrList = new StringCollection();
 
 			foreach(string attrName in _xmlExtender.Attributes.Keys)
 				attrList.Add(attrName);
 
-			for(int i=attrList.Count-1; i>=0 ; --i)
+			for(int i=0; i<attrList.Count; ++i)
 			{
 				string attrName = attrList[i];
 				string attrVal = _xmlExtender.Attributes[attrName];
@@ -396,7 +396,7 @@ namespace Sage.Messaging
 
 	internal class XmlExtenderImpl
 	{
-		private StringDictionary _attributes;
+		private NameValueCollection _attributes;
 		private string _innerXml;
 
 
@@ -424,12 +424,12 @@ namespace Sage.Messaging
 			set{ Attributes[attrName] = value; }
 		}
 
-		internal StringDictionary Attributes
+		internal NameValueCollection Attributes
 		{
 			get
 			{
 				if(null == _attributes)
-					_attributes = new StringDictionary();
+					_attributes = new NameValueCollection();
 
 				return _attributes;
 			}

@@ -131,6 +131,8 @@ namespace Sage.Messaging
           }
           catch(InvalidCastException)
           {
+            if(realTarget is IMessageTargetWithReturn)
+              throw;
             IMessageTarget target = (IMessageTarget)realTarget;
             target.ReceiveMessage(xmlMsgTypeDescriptor, argForTarget);
           }
@@ -149,6 +151,8 @@ namespace Sage.Messaging
           }
           catch(InvalidCastException)
           {
+            if(realTarget is IMessageTarget)
+              throw;
             IMessageTargetWithReturn target = (IMessageTargetWithReturn)realTarget;
             rtnVal = target.ReceiveMessage(xmlMsgTypeDescriptor, argForTarget);
           }

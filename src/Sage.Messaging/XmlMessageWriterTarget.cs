@@ -23,7 +23,7 @@ namespace Sage.Messaging
       try
       {
         MessageTypeDescriptorReader reader = new MessageTypeDescriptorReader(xmlTypeDescriptor);
-        string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reader.MessageId + "_" + DateTime.Now.ToString("MM-dd-yy-HH-mm-ss") + ".xml");
+        string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reader.MessageId + "_" + DateTime.Now.ToString("MM-dd-yy-HH-mm-ss") + "_" + Guid.NewGuid().ToString("N") + ".xml");
         filePath = GetPathInBaseDirectory(filePath);
         IMessageWriter writer = new XmlMessageWriter();
         writer.SaveToStorageLocation(filePath, xmlTypeDescriptor, argument);
@@ -83,12 +83,18 @@ namespace Sage.Messaging
     public void SaveToStorageLocation(string storageLocation, string messageTypeDescriptor, object arguments)
     {
       XmlTextWriter xmlWriter = new XmlTextWriter(storageLocation, System.Text.Encoding.UTF8);
-      xmlWriter.Formatting = Formatting.Indented;
-      xmlWriter.WriteStartDocument();      
-      this.WriteMessage(xmlWriter, messageTypeDescriptor, arguments);
-      xmlWriter.WriteEndDocument();
-      xmlWriter.Flush();
-      xmlWriter.Close();
+      try
+      {
+        xmlWriter.Formatting = Formatting.Indented;
+        xmlWriter.WriteStartDocument();      
+        this.WriteMessage(xmlWriter, messageTypeDescriptor, arguments);
+        xmlWriter.WriteEndDocument();
+        xmlWriter.Flush();
+      }
+      finally
+      {
+        xmlWriter.Close();
+      }
     }
 
     #endregion

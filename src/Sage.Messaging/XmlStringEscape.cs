@@ -16,5 +16,14 @@ namespace Sage.Xml
 			sb.Replace(">", "&gt;" );
 			return sb.ToString();
 		}
+
+		public static string XPathLiteral(string value)
+		{
+			if(value.IndexOf('\'') < 0)
+				return "'" + value + "'";
+			if(value.IndexOf('"') < 0)
+				return "\"" + value + "\"";
+			return "concat('" + value.Replace("'", "', \"'\", '") + "')";
+		}
 	}
 }

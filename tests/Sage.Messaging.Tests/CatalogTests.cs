@@ -34,13 +34,17 @@ namespace Sage.Messaging.Tests
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, "a.xml"), TestCatalog.Xml("Folder.Route", TestCatalog.Component("recorder", typeof(RecordingTarget), null)));
 			File.WriteAllText(Path.Combine(folder, "b.xml"), TestCatalog.Xml("Folder.Route", TestCatalog.Component("returner", typeof(ReturningTarget), null)));
+			File.WriteAllText(Path.Combine(folder, "c.xml"), TestCatalog.Xml("O&apos;Brien &amp; Sons", TestCatalog.Component("quoted", typeof(ReturningTarget), null)));
 
 			IMessageBoard board = MessageBoardFactory.CreateMessageBoardFromCatalogFolder(folder);
 			IMessageResponses responses = new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor("Folder.Route").Xml, "folder"));
+			IMessageResponses quoted = new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor("O'Brien & Sons").Xml, "quoted"));
 			Directory.Delete(folder, true);
 
 			Assert.NotNull(responses.Find("recorder"));
 			Assert.Equal("folder", responses.Successes.Find("returner").ReturnParams.Find("Echo").Value);
+			Assert.Equal("quoted", quoted.Successes.Find("quoted").ReturnParams.Find("Echo").Value);
+			Assert.NotNull(board.RoutingCatalog.RoutingCatalogMessages.Find("O'Brien & Sons"));
 			Assert.Throws<RoutingCatalogParseException>(delegate { MessageBoardFactory.CreateMessageBoardFromCatalogFolder(folder); });
 		}
 
@@ -81,6 +85,7 @@ namespace Sage.Messaging.Tests
 
 			string file = Path.GetTempFileName();
 			board.RoutingCatalogPersist.SaveTo(file);
+			Assert.Contains("Owner=", File.ReadAllText(file));
 			IMessageBoard loaded = MessageBoardFactory.CreateMessageBoardFromCatalogFile(file);
 			IXmlExtender saved = (IXmlExtender) loaded.RoutingCatalog.RoutingCatalogMessages.Find("Code.Route").RoutingCatalogTargets.Find("coded");
 			Assert.Equal("O'Brien & <Sons>", saved["Owner"]);

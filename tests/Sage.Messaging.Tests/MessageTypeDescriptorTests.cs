@@ -58,6 +58,8 @@ namespace Sage.Messaging.Tests
 			MessageTypeDescriptor mtd = new MessageTypeDescriptor("A");
 			Assert.Throws<MessageTypeDescriptorParseException>(delegate { mtd["Originator"] = "x"; });
 			Assert.Throws<MessageTypeDescriptorParseException>(delegate { new MessageTypeDescriptorReader("<MessageTypeDescriptor Other='1'/>"); });
+			Assert.Throws<MessageTypeDescriptorParseException>(delegate { new MessageTypeDescriptorReader("<Other MessageId='A'/>"); });
+			Assert.Throws<MessageTypeDescriptorParseException>(delegate { string xml = new MessageTypeDescriptor().Xml; });
 		}
 	}
 }

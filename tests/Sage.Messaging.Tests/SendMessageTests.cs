@@ -21,6 +21,7 @@ namespace Sage.Messaging.Tests
 			Assert.True(RecordingTarget.Received.Contains("send-file"));
 			ISuccessResponse returned = responses.Successes.Find("returner");
 			Assert.Equal("send-file", returned.ReturnParams.Find("Echo").Value);
+			Assert.Equal("xmlMsgTypeDescriptor", Assert.Throws<ArgumentNullException>(delegate { board.SendMessage("", null); }).ParamName);
 		}
 
 		[Fact]

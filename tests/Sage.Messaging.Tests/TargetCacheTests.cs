@@ -59,6 +59,8 @@ namespace Sage.Messaging.Tests
 			MessageTargetDispatcher dispatcher = new MessageTargetDispatcher(board);
 			dispatcher.RegisterMessageTargetWithReturnDelegate("Dispatch.Answer", this, "Answer");
 			dispatcher.RegisterMessageTargetDelegate("Dispatch.Note", this, "Note");
+			Assert.Throws<ArgumentException>(delegate { dispatcher.RegisterMessageTargetDelegate("Dispatch.Missing", this, "Missing"); });
+			Assert.Equal(0, Count(board, "Dispatch.Missing"));
 
 			IMessageResponses answered = new MessageResponseCollection(board.SendMessage(new MessageTypeDescriptor("Dispatch.Answer").Xml, "a"));
 			Assert.Equal("answered a", answered.Errors.Item(0).Message);

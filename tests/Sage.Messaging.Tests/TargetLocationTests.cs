@@ -32,17 +32,23 @@ namespace Sage.Messaging.Tests
 			ChannelServices.RegisterChannel(channel, false);
 			ReturningTarget served = new ReturningTarget();
 			RemotingServices.Marshal(served, "RemoteTarget");
+			CastFailingTarget failing = new CastFailingTarget();
+			RemotingServices.Marshal(failing, "CastFailingTarget");
 			try
 			{
 				IMessageResponses responses = TestCatalog.Send("Remote.Route", "over tcp",
 					TestCatalog.Component("remote", typeof(ReturningTarget),
-						String.Format("Location='remote' URI='tcp://127.0.0.1:{0}/RemoteTarget' CacheTarget='false'", port)));
+						String.Format("Location='remote' URI='tcp://127.0.0.1:{0}/RemoteTarget' CacheTarget='false'", port)),
+					TestCatalog.Component("failing", typeof(CastFailingTarget),
+						String.Format("Location='remote' URI='tcp://127.0.0.1:{0}/CastFailingTarget' CacheTarget='false'", port)));
 
 				Assert.Equal("over tcp", responses.Successes.Find("remote").ReturnParams.Find("Echo").Value);
+				Assert.Equal("handler cast failed", responses.Errors.Find("failing").Message);
 			}
 			finally
 			{
 				RemotingServices.Disconnect(served);
+				RemotingServices.Disconnect(failing);
 				ChannelServices.UnregisterChannel(channel);
 			}
 		}

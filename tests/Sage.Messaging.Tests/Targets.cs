@@ -31,6 +31,19 @@ namespace Sage.Messaging.Tests
 		}
 	}
 
+	/// <summary>Takes both interfaces; its answering one fails with a cast error of its own.</summary>
+	public class CastFailingTarget : MarshalByRefObject, IMessageTarget, IMessageTargetWithReturn
+	{
+		void IMessageTarget.ReceiveMessage(string xmlTypeDescriptor, object arg)
+		{
+		}
+
+		string IMessageTargetWithReturn.ReceiveMessage(string xmlTypeDescriptor, object arg)
+		{
+			throw new InvalidCastException("handler cast failed");
+		}
+	}
+
 	public class ThrowingTarget : IMessageTarget
 	{
 		void IMessageTarget.ReceiveMessage(string xmlTypeDescriptor, object arg)

@@ -11,13 +11,14 @@ namespace Sage.Messaging.Tests
 		[Fact]
 		public void WriterTargetSavesDescriptorAndArgument()
 		{
-			IMessageResponses responses = TestCatalog.Send("Writer.Save", "<Order Id='5'/>", Writer);
+			IMessageResponses responses = TestCatalog.Send("Writer.Save", "<Order Id='5'/>", Writer, Writer.Replace("'writer'", "'second'"));
 
 			Assert.Equal(0, responses.ErrorCount);
 			string[] files = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "Writer.Save_*.xml");
-			Assert.Single(files);
+			Assert.Equal(2, files.Length);
 			string written = File.ReadAllText(files[0]);
 			File.Delete(files[0]);
+			File.Delete(files[1]);
 			Assert.Contains("<MessageTypeDescriptor MessageId='Writer.Save'", written);
 			Assert.Contains("<Argument SourceType=\"string\"><Order Id='5'/></Argument>", written);
 		}
@@ -30,6 +31,7 @@ namespace Sage.Messaging.Tests
 			Assert.Contains("Cannot Serialize", TestCatalog.Send("Writer.Unserializable", this, Writer).Errors.Find("writer").Message);
 			foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "Writer.Unserializable_*.xml"))
 			{
+				File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 				File.Delete(file);
 			}
 

@@ -59,6 +59,7 @@ namespace Solvinor.PlatformServices.Messaging.Utilities
 			{
 				SetTargetId(value);
 				SetErrorProperties(value);
+				base.Xml = value;
            	}
 		}
    

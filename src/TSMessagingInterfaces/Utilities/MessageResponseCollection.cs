@@ -73,6 +73,7 @@ namespace Solvinor.PlatformServices.Messaging.Utilities
 				XmlDocument xDoc = new XmlDocument ();
 				xDoc.XmlResolver = null;
 				xDoc.LoadXml(value);
+				Clear ();
 
 				XmlNodeList nodeList = xDoc.SelectNodes ("//MessageResponse");
 				foreach (XmlNode msgRespNode in nodeList)
